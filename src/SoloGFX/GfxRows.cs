@@ -73,7 +73,7 @@ internal sealed class GfxToggleRow : MonoBehaviour
     {
         _two = two; _name = name;
         // Every caption except the two option labels.
-        _titles = ((Component)two).GetComponentsInChildren<TextMeshProUGUI>(true)
+        _titles = two.GetComponentsInChildren<TextMeshProUGUI>(true)
             .Where(t => t != null && t != two.option1TextMesh && t != two.option2TextMesh).ToArray();
         // Apply at once so the title is right before the first LateUpdate runs.
         Apply();

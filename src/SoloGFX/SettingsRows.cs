@@ -302,7 +302,6 @@ internal static class SettingsRows
             // The title's position is taken in the parent's space so the heading lines up with the
             // row titles whatever the nesting depth.
             var o = parent.InverseTransformPoint(title.transform.position);
-            float x = o.x;
             // The header is placed at y plus this offset, so it sits where a title would sit in a
             // row at that height.
             float dy = o.y - row.transform.localPosition.y;   // keep the source's pivot offset
@@ -319,7 +318,7 @@ internal static class SettingsRows
                 UnityEngine.Object.DestroyImmediate(comp);
             }
 
-            go.transform.localPosition = new Vector3(x, y + dy, o.z);
+            go.transform.localPosition = new Vector3(o.x, y + dy, o.z);
             go.transform.localRotation = title.transform.rotation == Quaternion.identity
                 ? Quaternion.identity
                 : Quaternion.Inverse(parent.rotation) * title.transform.rotation;
