@@ -46,7 +46,7 @@ internal static class SettingsRows
     }
 
 
-    private static System.Collections.IEnumerator AddTo(MenuPageSettingsPage page)
+    private static IEnumerator AddTo(MenuPageSettingsPage page)
     {
         // Waits one frame so the page's own rows exist and are laid out before they are counted
         // and copied.
