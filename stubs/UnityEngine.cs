@@ -323,8 +323,7 @@ public static class Engine
         }
     }
 
-    private static List<Behaviour> Live() =>
-        GameObject.All.Where(g => g.activeInHierarchy).SelectMany(g => g._components.OfType<Behaviour>()).Where(b => b.enabled).ToList();
+    private static List<Behaviour> Live() => Object.FindObjectsOfType<Behaviour>().Where(b => b.enabled).ToList();
 
     private static readonly List<IEnumerator> _coroutines = new();
 }
